@@ -9,7 +9,7 @@ namespace Refit.Implementation {
     [global::RefitInternalGenerated.Preserve]
     [global::System.Reflection.Obfuscation(Exclude=true)]
     [global::System.ComponentModel.EditorBrowsable(global::System.ComponentModel.EditorBrowsableState.Never)]
-    static class Generated {
+    static class GeneratedIxvoLio_Abp_IdentityServer_OneKey {
 
         [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
         [global::System.Diagnostics.DebuggerNonUserCode]
