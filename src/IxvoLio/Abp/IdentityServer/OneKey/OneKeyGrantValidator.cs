@@ -94,9 +94,6 @@ namespace IxvoLio.Abp.IdentityServer.OneKey
                 // is not used here; this makes the address unique only as far as user names are.
                 var email = loginUser.username + "@default.io";
                 user = new IdentityUser(_generator.Create(), loginUser.username, email) { Name = loginUser.realname };
-                // The phone number is set on the unsaved user before CreateAsync so it is stored
-                // in the same insert.
-                if (!loginUser.mobile.IsNullOrWhiteSpace()) await _userManager.SetPhoneNumberAsync(user, loginUser.mobile).ConfigureAwait(false);
                 var createUserResult = await _userManager.CreateAsync(user).ConfigureAwait(false);
                 if (!createUserResult.Succeeded)
                 {
@@ -107,6 +104,8 @@ namespace IxvoLio.Abp.IdentityServer.OneKey
                         "Create user error");
                     return;
                 }
+                // Setting the phone number runs an update, so it waits until the user is stored.
+                if (!loginUser.mobile.IsNullOrWhiteSpace()) (await _userManager.SetPhoneNumberAsync(user, loginUser.mobile).ConfigureAwait(false)).CheckErrors();
             }
             // Active and lockout checks run after creation too, so a newly created account still
             // has to pass them.
