@@ -127,7 +127,7 @@ namespace IxvoLio.Abp.IdentityServer.OneKey
             }
             // The security stamp is updated only after the success result is set; a failure there
             // throws from CheckErrors even though the result already holds a subject.
-            await SetSuccessResultAsync(context, user!);
+            await SetSuccessResultAsync(context, user);
             (await _userManager.UpdateSecurityStampAsync(user).ConfigureAwait(false)).CheckErrors();
         }
         /// <summary>
@@ -173,7 +173,7 @@ namespace IxvoLio.Abp.IdentityServer.OneKey
             // The tenant claim is added only for tenant users, so host users get no tenant claim.
             if (user.TenantId.HasValue)
             {
-                customClaims.Add(new System.Security.Claims.Claim(AbpClaimTypes.TenantId, user.TenantId?.ToString()));
+                customClaims.Add(new System.Security.Claims.Claim(AbpClaimTypes.TenantId, user.TenantId.Value.ToString()));
             }
             return Task.CompletedTask;
         }
